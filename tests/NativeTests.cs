@@ -40,13 +40,13 @@ namespace Autodesk.Pelvotor.Gui.Interface.Native.Tests
     [Fact]
     public void ExportAndThreadIdsAreFound()
     {
-      Assert.NotEqual(IntPtr.Zero, Kernel32.GetProcAddress(Kernel32.LoadLibraryW("libc.so.6"), "getpid"));
       uint other_id = 0;
       Thread other = new Thread(() => other_id = Kernel32.GetCurrentThreadId());
       other.Start();
       other.Join();
       Assert.NotEqual(0u, other_id);
       Assert.NotEqual(Kernel32.GetCurrentThreadId(), other_id);
+      Assert.NotEqual(IntPtr.Zero, Kernel32.GetProcAddress(Kernel32.LoadLibraryW("libc.so.6"), "getpid"));
     }
   }
 }
