@@ -35,6 +35,7 @@ namespace Autodesk.Pelvotor.Gui.Interface.Native.Tests
       Assert.Equal("de-DE", data.ToString());
       Assert.Equal((int)Advapi32.ErrorType.FileNotFound, Advapi32.RegQueryValueEx(key, "Missing", 0, out type, data, ref size));
       Assert.Equal(0, Advapi32.RegCloseKey(key));
+      Directory.Delete(store, true);
     }
 
     [Fact]
