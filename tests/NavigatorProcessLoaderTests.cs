@@ -16,12 +16,24 @@ namespace Autodesk.Pelvotor.Navigator.Tests
         private readonly BlockingCollection<long> m_attached = new BlockingCollection<long>();
         private readonly BlockingCollection<FocusNavigationDirection> m_tab_outs = new BlockingCollection<FocusNavigationDirection>();
         private int m_detached;
+        private bool m_kill_on_attach;
         private readonly NavigatorProcessLoader m_loader;
 
         public NavigatorProcessLoaderTests()
         {
             m_loader = new NavigatorProcessLoader(action => Task.Run(() => action()),
-                                                  (loader, handle) => { m_attached.Add(handle); return this; },
+                                                  (loader, handle) =>
+                                                  {
+                                                      if (m_kill_on_attach)
+                                                      {
+                                                          m_kill_on_attach = false;
+                                                          Process server = Process.GetProcessById((int)handle);
+                                                          server.Kill();
+                                                          server.WaitForExit();
+                                                      }
+                                                      m_attached.Add(handle);
+                                                      return this;
+                                                  },
                                                   () => m_detached++);
         }
 
@@ -63,6 +75,18 @@ namespace Autodesk.Pelvotor.Navigator.Tests
             Assert.NotEqual(first, second);
             Assert.Equal(1, m_detached);
             Assert.True(SpinWait.SpinUntil(() => m_loader.IsLoaded, 5000));
+            m_loader.Unload();
+        }
+
+        [Fact]
+        public void ServerDeadBeforeTheWatchdogStartsIsReplaced()
+        {
+            m_kill_on_attach = true;
+            Assert.True(m_loader.Load());
+            long first = m_attached.Take();
+            long second;
+            Assert.True(m_attached.TryTake(out second, 10000));
+            Assert.NotEqual(first, second);
             m_loader.Unload();
         }
 

@@ -1,4 +1,5 @@
 using Microsoft.Win32.SafeHandles;
+using System;
 using System.Diagnostics;
 using System.Threading;
 
@@ -62,7 +63,20 @@ namespace Autodesk.Pelvotor.Navigator
         private void WaitForProcessExit(object proc_id)
         {
             // wait for the process and a termination event to be set
-            Process p = Process.GetProcessById((int)proc_id);
+            Process p;
+            try
+            {
+                p = Process.GetProcessById((int)proc_id);
+            }
+            catch (ArgumentException)
+            {
+                // The process is already gone: an exit, unless a termination was asked first.
+                if (!m_terminateWatchdogEvent.WaitOne(0))
+                {
+                    m_real_work();
+                }
+                return;
+            }
             ManualResetEvent process_exit_mre = new ManualResetEvent(false);
             // The handle is wrapped without ownership, so the Process object stays responsible for
             // closing it.
@@ -70,6 +84,8 @@ namespace Autodesk.Pelvotor.Navigator
             // Index 0 is the termination event, index 1 the process handle; the check below
             // depends on this order.
             int wait_res = WaitHandle.WaitAny(new WaitHandle[] { m_terminateWatchdogEvent, process_exit_mre });
+            process_exit_mre.Dispose();
+            p.Dispose();
             // trigger response if the process exits
             if (wait_res == 1)
             {

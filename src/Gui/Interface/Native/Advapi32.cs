@@ -30,9 +30,9 @@ namespace Autodesk.Pelvotor.Gui.Interface.Native
       EnumSubKeys = 8u,
       /// <summary>
       /// Selects the 64-bit registry view when combined with the other flags, e.g. QueryValue |
-      /// WOW64Key = 513.
+      /// WOW64Key = 257.
       /// </summary>
-      WOW64Key    = 512u
+      WOW64Key    = 256u
     }
 
     [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
