@@ -28,13 +28,14 @@ namespace Autodesk.Pelvotor.Gui.Interface.Native.Tests
       Environment.SetEnvironmentVariable("REGISTRY_STORE", store);
 
       UIntPtr key;
-      Assert.Equal(0, Advapi32.RegOpenKeyEx(new UIntPtr(0x80000001u), @"Software\Navigator", 0, 1, out key));
+      Assert.Equal((int)Advapi32.ErrorType.Success, Advapi32.RegOpenKeyEx(
+        new UIntPtr(0x80000001u), @"Software\Navigator", 0, (int)Advapi32.KeyAccess.QueryValue, out key));
       uint type, size = 64;
       StringBuilder data = new StringBuilder(32);
-      Assert.Equal(0, Advapi32.RegQueryValueEx(key, "Language", 0, out type, data, ref size));
+      Assert.Equal((int)Advapi32.ErrorType.Success, Advapi32.RegQueryValueEx(key, "Language", 0, out type, data, ref size));
       Assert.Equal("de-DE", data.ToString());
       Assert.Equal((int)Advapi32.ErrorType.FileNotFound, Advapi32.RegQueryValueEx(key, "Missing", 0, out type, data, ref size));
-      Assert.Equal(0, Advapi32.RegCloseKey(key));
+      Assert.Equal((int)Advapi32.ErrorType.Success, Advapi32.RegCloseKey(key));
       Directory.Delete(store, true);
     }
 
